@@ -175,7 +175,8 @@ namespace Layer_Functions
         }
         /// <summary>
         /// Freeze and thaw share this body; is_frozen is the value written to every layer whose
-        /// name matches the pattern.
+        /// name matches the pattern, save that the current layer, which cannot be frozen, is skipped
+        /// when freezing.
         /// </summary>
         private static void ChangeLayerVisibility(Database db, Regex layer_pattern, bool is_frozen)
         {
@@ -185,7 +186,7 @@ namespace Layer_Functions
                 foreach (ObjectId layerId in table)
                 {
                     LayerTableRecord layer = trans.GetObject(layerId, OpenMode.ForRead) as LayerTableRecord;
-                    if (layer_pattern.IsMatch(layer.Name))
+                    if (layer_pattern.IsMatch(layer.Name) && !(is_frozen && layerId == db.Clayer))
                     {
                         layer.UpgradeOpen();
                         layer.IsFrozen = is_frozen;

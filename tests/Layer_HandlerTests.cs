@@ -124,6 +124,8 @@ namespace Layer_Functions.Tests
             Assert.Equal(["DOOR", "WALL"], Layer_Handler.GetInvisibleLayers(db).Order());
             Layer_Handler.ThawLayers(db, new Regex("^W"));
             Assert.Equal(["DOOR"], Layer_Handler.GetInvisibleLayers(db));
+            Layer_Handler.FreezeLayers(db, new Regex(".*"));
+            Assert.Equal(["DOOR", "WALL"], Layer_Handler.GetInvisibleLayers(db).Order());
         }
 
         [Fact]

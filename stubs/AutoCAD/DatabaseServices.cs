@@ -32,17 +32,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly List<DBObject> objects = new List<DBObject>();
 
-        /// <summary>A drawing whose layer table holds layer "0".</summary>
+        /// <summary>A drawing whose layer table holds layer "0", its current layer.</summary>
         public Database(bool buildDefaultDrawing, bool noDocument)
         {
             LayerTableId = AddDBObject(new LayerTable());
             using (Transaction trans = TransactionManager.StartTransaction())
             {
-                ((LayerTable)trans.GetObject(LayerTableId, OpenMode.ForWrite)).Add(new LayerTableRecord { Name = "0" });
+                Clayer = ((LayerTable)trans.GetObject(LayerTableId, OpenMode.ForWrite)).Add(new LayerTableRecord { Name = "0" });
             }
         }
 
         public ObjectId LayerTableId { get; }
+        public ObjectId Clayer { get; }
         public TransactionManager TransactionManager { get; } = new TransactionManager();
 
         public ObjectId AddDBObject(DBObject obj)
@@ -188,7 +189,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Color Color { get => color; set => Set(ref color, value); }
         public bool IsLocked { get => isLocked; set => Set(ref isLocked, value); }
-        public bool IsFrozen { get => isFrozen; set => Set(ref isFrozen, value); }
+        public bool IsFrozen
+        {
+            get => isFrozen;
+            set
+            {
+                if (value && Database?.Clayer == Id)
+                    throw new InvalidOperationException("The current layer cannot be frozen.");
+                Set(ref isFrozen, value);
+            }
+        }
         public bool IsOff { get => isOff; set => Set(ref isOff, value); }
     }
 
