@@ -10,17 +10,17 @@ namespace Layer_Functions
         public static string GetLayer(Database db,
             ObjectId id)
         {
-            string str = null;
+            string layerName = null;
             using (Transaction trans = db.TransactionManager.StartTransaction())
             {
                 Entity e = trans.GetObject(id, OpenMode.ForRead) as Entity;
                 if (e != null)
                 {
-                    str = e.Layer;
+                    layerName = e.Layer;
                 }
                 trans.Commit();
             }
-            return str;
+            return layerName;
         }
         public static bool SetLayer(ObjectId id, string layer)
         {
@@ -34,7 +34,7 @@ namespace Layer_Functions
             { SymbolUtilityServices.ValidateSymbolName(layer, false); }
             catch { return false; }
 
-            bool flag = false;
+            bool isSet = false;
             using (Transaction trans = db.TransactionManager.StartTransaction())
             {
                 // The entity is already open for write when GetLayer starts its own transaction,
@@ -44,11 +44,11 @@ namespace Layer_Functions
                 {
                     //获取图层名称
                     en.Layer = GetLayer(db, layer);
-                    flag = true;
+                    isSet = true;
                 }
                 trans.Commit();
             }
-            return flag;
+            return isSet;
         }
 
         /// <summary>
